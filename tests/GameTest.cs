@@ -52,6 +52,8 @@ public abstract class GameTest
     protected static RewardScreen Screen => RewardScreen.Current;
     protected static bool Open => Shows(Title);
     protected static bool Shows(string text) => GUI.Labels.Any(l => l.Text == text);
+    /// <summary>The editor's last-action line says this.</summary>
+    protected static bool Said(string text) => Shows("Last action: " + text) || Shows("LAST: " + text);
     protected static string Config => File.ReadAllText("BepInEx/config/local.stateditor.cfg");
     protected static string Log => File.ReadAllText("BepInEx/LogOutput.log");
 
@@ -75,7 +77,8 @@ public abstract class GameTest
     private static List<(string Text, Rect Screen)> RowLabels(string label)
     {
         var first = GUI.Labels.First(l => l.Text == label).Screen;
-        return GUI.Labels.Where(l => Math.Abs(l.Screen.y + l.Screen.height / 2f - (first.y + first.height / 2f)) < 3f).OrderBy(l => l.Screen.x).ToList();
+        return GUI.Labels.Where(l => Math.Abs(l.Screen.y + l.Screen.height / 2f - (first.y + first.height / 2f)) < 3f && l.Screen.x >= first.x)
+            .OrderBy(l => l.Screen.x).Take(7).ToList();
     }
 
     protected void ClickInRow(string label, string button)

@@ -178,11 +178,11 @@ public sealed class HostTests : GameTest
         Run("wait 1.2", "xp 100");
         Assert.Equal(300f, Player.Experience);
         Run("key F8");
-        Assert.True(Shows("Last action: Settings file changed: XpMultiplier = 3"));
+        Assert.True(Said("Settings file changed: XpMultiplier = 3"));
 
         File.WriteAllText("BepInEx/config/local.stateditor.cfg", Config.Replace("TestF10Enabled = true", "TestF10Enabled = false"));
         Run("key F12");
         Assert.False(Plugin.TestF10Enabled.Value);
-        Assert.True(Shows("Last action: Settings reloaded: F10 OFF | ORIGINAL 3 | chest-only OFF | MP chest OFF | delay 0.45s"));
+        Assert.True(Said("Settings reloaded: F10 OFF | ORIGINAL 3 | chest-only OFF | MP chest OFF | delay 0.45s"));
     }
 }
