@@ -184,5 +184,8 @@ public sealed class HostTests : GameTest
         Run("key F12");
         Assert.False(Plugin.TestF10Enabled.Value);
         Assert.True(Said("Settings reloaded: F10 OFF | ORIGINAL 3 | chest-only OFF | MP chest OFF | delay 0.45s"));
+        File.WriteAllText("BepInEx/config/local.stateditor.cfg", Config.Replace("TestF10Enabled = false", "TestF10Enabled = true"));
+        Run("click SCROLL OPTIONS (F11)", "click RELOAD SETTINGS");
+        Assert.True(Plugin.TestF10Enabled.Value);
     }
 }

@@ -78,12 +78,16 @@ public sealed class StatTests : GameTest
     {
         Run("key F8");
         ClickInRow("MAX HEALTH", "+");
-        Run("click KEEP BONUSES OFF", "start", "wait 0.3");
+        Run("click SPELL STATS");
+        ClickInRow("DAMAGE %", "+");
+        Run("click KEEP BONUSES OFF", "start", "click CHARACTER STATS", "wait 0.3");
         Assert.Contains("KeepBonuses = true", Config);
         Assert.Equal(105f, Player.Stats.MaxHealth);
+        Assert.Equal(17f, Player.Spells[0].Damage);
         Assert.Equal("105", Row("MAX HEALTH")[1]);
         Run("click KEEP BONUSES ON", "start", "wait 0.3");
         Assert.Equal(100f, Player.Stats.MaxHealth);
+        Assert.Equal(12f, Player.Spells[0].Damage);
         Assert.Equal("+0", Row("MAX HEALTH")[4]);
     }
 }
