@@ -61,9 +61,6 @@ public sealed partial class Plugin : BasePlugin
         Logger.LogInfo("Stat Editor v" + Version + " loaded; F8 opens the editor");
     }
 
-    private static ConfigEntryBase[] Settings => new ConfigEntryBase[] { Enabled, XpMultiplier, GoldMultiplier, KeepBonuses, WindowX, WindowY, WindowWidth, WindowHeight,
-        MultiplayerSafeMode, TestF10Enabled, TestF10AllDebugArtifacts, TestChestOnlyMode, TestChestMultiplayer, TestAutoFilterSettleDelay };
-
     private static string OnOff(bool value) => value ? "ON" : "OFF";
 
     public static string ReloadTestSettings()
@@ -84,9 +81,9 @@ public sealed partial class Plugin : BasePlugin
         var stamp = File.GetLastWriteTimeUtc(_config.ConfigFilePath);
         if (stamp == _configStamp) return false;
         _configStamp = stamp;
-        var before = Settings.Select(s => s.BoxedValue).ToArray();
+        var before = _config.Values.Select(s => s.BoxedValue).ToArray();
         _config.Reload();
-        var changed = Settings.Where((s, i) => !Equals(before[i], s.BoxedValue)).Select(s => s.Definition.Key + " = " + s.BoxedValue).ToList();
+        var changed = _config.Values.Where((s, i) => !Equals(before[i], s.BoxedValue)).Select(s => s.Definition.Key + " = " + s.BoxedValue).ToList();
         // Our own saves change the file too; only a changed value is news.
         if (changed.Count == 0) return false;
         TestLastEvent = "Settings file changed: " + string.Join(", ", changed);

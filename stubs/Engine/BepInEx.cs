@@ -90,6 +90,8 @@ namespace BepInEx.Configuration
         private readonly List<ConfigEntryBase> _entries = new();
         private Dictionary<string, string> _onDisk = new();
         public string ConfigFilePath { get; }
+        /// <summary>Every bound setting, in the order bound.</summary>
+        public IReadOnlyList<ConfigEntryBase> Values => _entries;
 
         public ConfigFile(string path)
         {
@@ -100,7 +102,7 @@ namespace BepInEx.Configuration
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {
             var entry = new ConfigEntry<T>(this, defaultValue) { Definition = new() { Section = section, Key = key }, Description = description };
-            if (_onDisk.TryGetValue(section + "." + key, out var text)) entry.Parse(text);
+            TakeFromDisk(entry);
             _entries.Add(entry);
             Save();
             return entry;
@@ -110,8 +112,12 @@ namespace BepInEx.Configuration
         public void Reload()
         {
             Read();
-            foreach (var entry in _entries)
-                if (_onDisk.TryGetValue(entry.Definition.Section + "." + entry.Definition.Key, out var text)) entry.Parse(text);
+            foreach (var entry in _entries) TakeFromDisk(entry);
+        }
+
+        private void TakeFromDisk(ConfigEntryBase entry)
+        {
+            if (_onDisk.TryGetValue(entry.Definition.Section + "." + entry.Definition.Key, out var text)) entry.Parse(text);
         }
 
         public void Save()
