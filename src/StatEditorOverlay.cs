@@ -464,8 +464,10 @@ public sealed class StatEditorOverlay : MonoBehaviour
         {
             if (_scrollPickerView)
                 return Math.Max(0f, (Plugin.ScrollOnlyTitles.Count * 49f) - ((BodyBottom - (BodyTop + 124f))) + 12f);
+            // The six rows (324) and the info block below them (14 + 112, shown only when it ends
+            // above BodyBottom) must all scroll into view.
             if (!_catalogView)
-                return Math.Max(0f, 324f - (BodyBottom - (BodyTop + 109f)) + 115f);
+                return Math.Max(0f, 324f - (BodyBottom - (BodyTop + 109f)) + 127f);
             return Math.Max(0f, (Plugin.ScrollCatalogPreview.Count * 39f) - (BodyBottom - (BodyTop + 124f)) + 12f);
         }
         if (_spellTab) return Math.Max(0f, 528f - (BodyBottom - (BodyTop + 149f)) + 8f);

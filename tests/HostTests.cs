@@ -85,6 +85,12 @@ public sealed class HostTests : GameTest
         Resize(0f, 300f);
         Run("click CENTER WINDOW");
         Assert.Equal(before, Top());
+
+        // Scrolled to its end, the short Scroll Options tab shows its last block, the safety status.
+        Resize(0f, -300f);
+        Run("key F11", "wheel 600 500 20");
+        Assert.Contains(GUI.Labels, l => l.Text.StartsWith("SAFETY STATUS: "));
+        Resize(0f, 300f);
     }
 
     [Fact]
