@@ -464,8 +464,8 @@ public sealed class StatEditorOverlay : MonoBehaviour
         {
             if (_scrollPickerView)
                 return Math.Max(0f, (Plugin.ScrollOnlyTitles.Count * 49f) - ((BodyBottom - (BodyTop + 124f))) + 12f);
-            // The six rows (324) and the info block below them (14 + 112, shown only when it ends
-            // above BodyBottom) must all scroll into view.
+            // The six rows (324) and the info block below them (14 + 112) must all scroll into view,
+            // plus 1 px because DrawLab shows the block only when it ends strictly above BodyBottom.
             if (!_catalogView)
                 return Math.Max(0f, 324f - (BodyBottom - (BodyTop + 109f)) + 127f);
             return Math.Max(0f, (Plugin.ScrollCatalogPreview.Count * 39f) - (BodyBottom - (BodyTop + 124f)) + 12f);
