@@ -470,7 +470,7 @@ public sealed class StatEditorOverlay : MonoBehaviour
                 return Math.Max(0f, 324f - (BodyBottom - (BodyTop + 109f)) + 127f);
             return Math.Max(0f, (Plugin.ScrollCatalogPreview.Count * 39f) - (BodyBottom - (BodyTop + 124f)) + 12f);
         }
-        if (_spellTab) return Math.Max(0f, 528f - (BodyBottom - (BodyTop + 149f)) + 8f);
+        if (_spellTab) return Math.Max(0f, 528f - (BodyBottom - SpellRowsTop()) + 8f);
         return Math.Max(0f, CharacterContentHeight() - (BodyBottom - BodyTop));
     }
 
@@ -888,7 +888,7 @@ public sealed class StatEditorOverlay : MonoBehaviour
             // Slots are indexed by position in SpellStatNames, including skipped stats, so rows
             // line up with DrawSpellView.
             float rowY = SpellRowsTop() + i * RowH - _spellScroll;
-            if (rowY < BodyTop + 149f || rowY + RowH > BodyBottom) continue; // mask, not draw clip, protects hidden rows
+            if (rowY < SpellRowsTop() || rowY + RowH > BodyBottom) continue; // mask, not draw clip, protects hidden rows
             // Applied-bonus value is editable (same as CHARACTER STATS).
             if (Hit(x, y, bx + w - 172f, rowY + 4f, 66f, 34f))
             { OpenExactInput(row, true, spell, Plugin.SpellBonus(spell, key)); return "Exact bonus editor opened for " + spell + " " + row.Label; }
@@ -1196,7 +1196,7 @@ public sealed class StatEditorOverlay : MonoBehaviour
             var def = StatRow.Definitions.Find(r => r.Name == key);
             if (def == null) continue;
             float rowY = SpellRowsTop() + i * RowH - _spellScroll;
-            if (rowY < BodyTop + 149f || rowY + RowH > BodyBottom) continue;
+            if (rowY < SpellRowsTop() || rowY + RowH > BodyBottom) continue;
             bool available = Plugin.SpellStatAvailable(spell, key);
             bool verified = Plugin.SpellStatVerified(spell, key);
             bool enabled = available && Plugin.Enabled.Value && Plugin.PlayerHookOk && Plugin.LocalPlayer != null && !Plugin.SafetyBlocksChanges;
