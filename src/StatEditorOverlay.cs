@@ -1145,7 +1145,7 @@ public sealed class StatEditorOverlay : MonoBehaviour
             if (Plugin.LocalPlayer != null) _readCache.TryGetValue(def.Name, out cur);
             bool enabled = Plugin.Enabled.Value && Plugin.PlayerHookOk && Plugin.LocalPlayer != null && !Plugin.SafetyBlocksChanges;
             // Projectiles on character stats are capped at a bonus of 6.
-            DrawStatRow(x, rowY, w, def.Name == "Projectiles" ? "PROJECTILES [+6]" : def.Label, cur, def.Applied, enabled, true, def.Name == "Projectiles" ? (float?)6f : null);
+            DrawStatRow(x, rowY, w, def.Name == "Projectiles" ? "PROJECTILES [+6]" : def.Label, cur, def.Applied, enabled, true, def.Name == "Projectiles" ? 6f : null);
         }
     }
 
@@ -1203,7 +1203,7 @@ public sealed class StatEditorOverlay : MonoBehaviour
             float applied = Plugin.SpellBonus(spell, key);
             string cur = available ? (verified ? Plugin.SpellCurrent(spell, key) : "--") : "N/A";
             DrawStatRow(tableX, rowY, tableW, key == "Projectiles" && available ? "PROJECTILES (" + Plugin.ProjectileCapLabel(spell) + ")" : def.Label, cur, applied,
-                enabled, available, key == "Projectiles" ? Plugin.ProjectileBonusLimit(spell) : (float?)null);
+                enabled, available, key == "Projectiles" ? Plugin.ProjectileBonusLimit(spell) : null);
         }
 
         // The second column stays fixed beside the table and never inherits the table scroll.
