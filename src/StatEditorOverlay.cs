@@ -1360,7 +1360,7 @@ public sealed class StatEditorOverlay : MonoBehaviour
             Fill(2, 2, _panelW - 4, _panelH - 4, Background); Outline(2, 2, _panelW - 4, _panelH - 4, Border);
             Fill(2, 2, _panelW - 4, 60, Header); Fill(2, 61, _panelW - 4, 64, Nav); Line(2, 60, _panelW - 4, Border);
             Text(30, 5, Math.Min(720f, _panelW - 125f), 48, "SPELL BRIGADE  /  STAT EDITOR", _title);
-            if (_panelW >= 1190f) Text(_panelW - 450f, 7, 345f, 46, "v0.1.46  |  DRAG TITLE BAR TO MOVE", _hint);
+            if (_panelW >= 1190f) Text(_panelW - 450f, 7, 345f, 46, "v" + Plugin.Version + "  |  DRAG TITLE BAR TO MOVE", _hint);
             DrawButton(_panelW - 76f, 10f, 52f, 42f, "X");
             DrawTab(Side, 74f, TabOneWidth, RowH, "CHARACTER STATS", !_spellTab && !_labTab);
             DrawTab(TabTwoX, 74f, TabTwoWidth, RowH, "SPELL STATS", _spellTab && !_labTab);
